@@ -1,0 +1,7 @@
+namespace AvatarBoom.Screens
+{
+    /// <summary>
+    /// Enumerates all available sprite indices.
+    /// </summary>
+    public enum SpriteIndex { None = 0, Block }
+}
