@@ -183,7 +183,7 @@ namespace AvatarBoom.Avatars
 
             rotationTarget = MathHelper.Pi;
             state = State.Dying;
-            screen.VibrateGamepad(1000, 200);            
+            screen.VibrateGamepad(1000, 1, 1);            
         }
         #endregion      
     }

@@ -50,7 +50,7 @@ namespace AvatarBoom.Menus
         public void Reset(bool isEndSequence)
         {
             credits = new List<Credit>();
-            StreamReader sr = new StreamReader(@"Content\Credits\Credits.txt");
+            StreamReader sr = new StreamReader(@"Content/Credits/Credits.txt");
 
             index = 0;
 

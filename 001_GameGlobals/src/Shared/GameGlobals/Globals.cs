@@ -167,7 +167,7 @@ namespace GameGlobals
 
         public void LoadTextures()
         {
-            DirectoryInfo dir = new DirectoryInfo("Content\\Textures");
+            DirectoryInfo dir = new DirectoryInfo("Content/Textures");
             FileInfo[] fileInfos = dir.GetFiles("*.*");
             for (int i = 0; i < fileInfos.Length; i++)
             {
@@ -253,7 +253,7 @@ namespace GameGlobals
         {
             this.Effects = new Dictionary<string, Effect>();
 
-            DirectoryInfo dir = new DirectoryInfo("Content\\Shaders");
+            DirectoryInfo dir = new DirectoryInfo("Content/Shaders");
             FileInfo[] fileInfos = dir.GetFiles("*.*");
             for (int i = 0; i < fileInfos.Length; i++)
             {
@@ -265,7 +265,7 @@ namespace GameGlobals
 
         public void LoadFonts()
         {
-            DirectoryInfo dir = new DirectoryInfo("Content\\Fonts");
+            DirectoryInfo dir = new DirectoryInfo("Content/Fonts");
             FileInfo[] fileInfos = dir.GetFiles("*.*");
             for (int i = 0; i < fileInfos.Length; i++)
             {
@@ -280,7 +280,7 @@ namespace GameGlobals
             //sound effects
             this.SoundEffects = new Dictionary<string, SoundEffect>();
 
-            DirectoryInfo dir = new DirectoryInfo("Content\\Sound\\FX");
+            DirectoryInfo dir = new DirectoryInfo("Content/Sound/FX");
             FileInfo[] fileInfos = dir.GetFiles("*.*");
             for (int i = 0; i < fileInfos.Length; i++)
             {
@@ -295,7 +295,7 @@ namespace GameGlobals
             //music
             this.Songs = new Dictionary<string, Song>();
 
-            DirectoryInfo dir = new DirectoryInfo("Content\\Sound\\Song");
+            DirectoryInfo dir = new DirectoryInfo("Content/Sound/Song");
             FileInfo[] fileInfos = dir.GetFiles("*.*");
             for (int i = 0; i < fileInfos.Length; i++)
             {

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using AvatarBoom.Input;
 using AvatarBoom.Menus;
@@ -116,9 +115,9 @@ namespace AvatarBoom
 
             if (Guide.IsTrialMode)
             {
-                if (Globals.Instance.StorageDeviceState != StorageDeviceState.NotSelected)
+                if (Globals.Instance.StorageDeviceState != StorageDeviceState.NoSelection)
                 {
-                    Globals.Instance.StorageDeviceState = StorageDeviceState.NotSelected;                    
+                    Globals.Instance.StorageDeviceState = StorageDeviceState.NoSelection;                    
                 }
                 if (GameData.Instance == null)
                 {
@@ -139,7 +138,7 @@ namespace AvatarBoom
 
                 // Sign in the avatarboom player
                 if (GameData.CurrentPlayer == null && signedInGamer != null && 
-                    GameData.Instance != null && (Guide.IsTrialMode || Globals.Instance.StorageDeviceState != StorageDeviceState.NotSelected ))
+                    GameData.Instance != null && (Guide.IsTrialMode || Globals.Instance.StorageDeviceState != StorageDeviceState.NoSelection ))
                 {
                     GameData.Instance.SignPlayer(signedInGamer.Gamertag);
                     GameData.CurrentPlayer.SetMasterVolumes();
@@ -151,7 +150,7 @@ namespace AvatarBoom
                 }
             }
 
-            if (!Guide.IsTrialMode && Globals.Instance.StorageDeviceState == StorageDeviceState.NotSelected && signedInGamer != null)
+            if (!Guide.IsTrialMode && Globals.Instance.StorageDeviceState == StorageDeviceState.NoSelection && signedInGamer != null)
             {
                 if (result == null)
                 {
@@ -173,12 +172,12 @@ namespace AvatarBoom
                     {
                         // A storage device was selected
                         Globals.Instance.StorageDevice = storageDevice;
-                        Globals.Instance.StorageDeviceState = StorageDeviceState.Success;
+                        Globals.Instance.StorageDeviceState = StorageDeviceState.Selected;
                     }
                     else
                     {
                         // No storage device selected by the user
-                        Globals.Instance.StorageDeviceState = StorageDeviceState.Canceled;
+                        Globals.Instance.StorageDeviceState = StorageDeviceState.DoNotSave;
                     }
                     if (GameData.Instance == null)
                     {
@@ -215,7 +214,7 @@ namespace AvatarBoom
                                     screen.Dispose();
                                     GameData.CurrentPlayer = null;
                                     Globals.Instance.PlayerIndex = null;
-                                    Globals.Instance.StorageDeviceState = StorageDeviceState.NotSelected;
+                                    Globals.Instance.StorageDeviceState = StorageDeviceState.NoSelection;
                                     screen = new BoomScreen(this, BoomScreen.State.ShowingStartScreen);
                                     break;
 

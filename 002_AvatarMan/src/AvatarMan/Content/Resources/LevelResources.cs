@@ -108,7 +108,7 @@ namespace AvatarBoom.Resources
             bool setAvatarFreeRestore = true;
 
             levels = new List<Level>();
-            FileStream fileStream = File.Open("Content\\Levels\\Levels.xml", FileMode.Open, FileAccess.Read);
+            FileStream fileStream = File.Open("Content/Levels/Levels.xml", FileMode.Open, FileAccess.Read);
             XmlDocument doc = new XmlDocument();
             doc.Load(fileStream);
             fileStream.Close();
