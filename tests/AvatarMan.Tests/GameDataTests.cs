@@ -21,7 +21,7 @@ namespace AvatarMan.Tests
         public GameDataTests(GameFixture fixture) { }
 
         /// <summary>Keeps the player and culture; given a trial mode, selects a device on a fresh folder as AvatarGame does.</summary>
-        private sealed class Sandbox : IDisposable
+        internal sealed class Sandbox : IDisposable
         {
             public readonly string Root = Path.Combine(Path.GetTempPath(), "AvatarManTests-" + Guid.NewGuid().ToString("N"));
             private readonly string root = Environment.GetEnvironmentVariable("XNA_STORAGE_ROOT");

@@ -57,8 +57,10 @@ namespace AvatarMan.Tests
         }
 
         [Fact]
-        public void BGoesBackToTheMainMenuFromOptionsHighScoresAndCredits()
+        public void BGoesBackToTheMainMenuFromOptionsHighScoresAndCreditsWhereTheMainThemePlays()
         {
+            Assert.Equal("Sound\\Song\\MainTheme", MediaPlayer.Queue.ActiveSong.Name);
+            Assert.Equal(MediaState.Playing, MediaPlayer.State);
             foreach (BoomScreen.State state in new[] { BoomScreen.State.ShowingOptionsMenu, BoomScreen.State.ShowingHighscores, BoomScreen.State.ShowingCredits })
             {
                 this.screen.CurrentState = state;
