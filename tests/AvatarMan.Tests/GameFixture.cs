@@ -18,6 +18,8 @@ namespace AvatarMan.Tests
     public class GameFixture
     {
         public const string Example = "- 60\nStart\n- 240\nStart\n- 150\nDPadUp\nA\n";
+        public static readonly GamePadState Released = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0);
+        public static readonly GameTime Step = new GameTime(TimeSpan.Zero, TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60));
 
         public AvatarGame Game { get; private set; }
         public string Output { get; private set; }
@@ -32,20 +34,32 @@ namespace AvatarMan.Tests
         public static string Run(AvatarGame game, string script)
         {
             TextReader input = Console.In;
-            TextWriter output = Console.Out;
-            StringWriter screen = new StringWriter();
             Console.SetIn(new StringReader(script));
-            Console.SetOut(screen);
             try
             {
-                game.Run();
+                return StandardOutput(game.Run);
             }
             finally
             {
                 Console.SetIn(input);
+            }
+        }
+
+        /// <summary>What the action writes to standard output.</summary>
+        public static string StandardOutput(Action action)
+        {
+            TextWriter output = Console.Out;
+            StringWriter written = new StringWriter();
+            Console.SetOut(written);
+            try
+            {
+                action();
+            }
+            finally
+            {
                 Console.SetOut(output);
             }
-            return screen.ToString();
+            return written.ToString();
         }
 
         /// <summary>Opens a level as New Game or Next Level does, and plays it on from its tutorial pause.</summary>
@@ -64,29 +78,22 @@ namespace AvatarMan.Tests
             for (int i = 0; i < updates; i++)
             {
                 screen.OnGamepadStateChange(pad, PlayerIndex.One, true);
-                screen.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60)));
+                screen.Update(Step);
             }
         }
 
         /// <summary>The screen line of the screen's next frame.</summary>
         public string Frame(BoomScreen screen)
         {
-            TextWriter output = Console.Out;
-            StringWriter line = new StringWriter();
-            Console.SetOut(line);
-            try
+            string written = StandardOutput(() =>
             {
                 // an empty frame first, so that the screen's frame differs from the last line written
                 this.Game.GraphicsDevice.Present();
                 this.Game.GraphicsDevice.Present();
                 screen.Draw();
                 this.Game.GraphicsDevice.Present();
-            }
-            finally
-            {
-                Console.SetOut(output);
-            }
-            return line.ToString().TrimEnd().Split('\n')[^1];
+            });
+            return written.TrimEnd().Split('\n')[^1];
         }
     }
 

@@ -21,8 +21,6 @@ namespace AvatarMan.Tests
     [Collection("Game")]
     public class LevelTests
     {
-        private static readonly GamePadState Released = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0);
-
         private readonly GameFixture fixture;
 
         public LevelTests(GameFixture fixture)
@@ -56,7 +54,7 @@ namespace AvatarMan.Tests
             GameData.CurrentPlayer.CurrentLevel = 3;
             while (menu.ActiveMenu.SelectedOption.Tag != "NewGame")
                 menu.ActiveMenu.SelectNextOption(false);
-            menu.MenuClick(Released, PlayerIndex.One);
+            menu.MenuClick(GameFixture.Released, PlayerIndex.One);
             Assert.Equal(BoomScreen.NextState.Level, menu.CurrentNextState);
             menu.Dispose();
 
@@ -65,7 +63,7 @@ namespace AvatarMan.Tests
             Assert.Equal(BoomScreen.State.Paused, screen.CurrentState);
             Assert.StartsWith("Avoid the enemy avatars! | Run over all the tiles | to complete a level!", this.fixture.Frame(screen));
             Assert.Equal("ReturnFromPause", screen.ActiveMenu.SelectedOption.Tag);
-            screen.MenuClick(Released, PlayerIndex.One);
+            screen.MenuClick(GameFixture.Released, PlayerIndex.One);
             Assert.Equal(BoomScreen.State.Normal, screen.CurrentState);
             int tiles = screen.tilesLeft;
             Assert.StartsWith("Tiles left | " + tiles + " | Steps taken | 0 | Points | 0", this.fixture.Frame(screen));
@@ -136,18 +134,14 @@ namespace AvatarMan.Tests
             Assert.Contains("Tell a Friend | Next Level | Restart Level | Return to Main Menu", frame);
 
             // Tell a Friend composes the run's message
-            StringWriter output = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(output);
             Thread.Sleep(500);
             screen.ActiveMenu.SelectPreviousOption();
-            screen.MenuClick(Released, PlayerIndex.One);
-            Console.SetOut(console);
+            string output = GameFixture.StandardOutput(() => screen.MenuClick(GameFixture.Released, PlayerIndex.One));
             Assert.Equal("Guide: compose message: It only took me " + string.Format("{0:N3}s", screen.timeTaken.TotalSeconds) + " and "
-                + screen.playerAvatar.stepsTaken + " steps to finish level 1 of Avatar Man. Can you do better?", output.ToString().Trim());
+                + screen.playerAvatar.stepsTaken + " steps to finish level 1 of Avatar Man. Can you do better?", output.Trim());
 
             screen.ActiveMenu.SelectNextOption(false);
-            screen.MenuClick(Released, PlayerIndex.One);
+            screen.MenuClick(GameFixture.Released, PlayerIndex.One);
             Assert.Equal(BoomScreen.NextState.Level, screen.CurrentNextState);
             screen.Dispose();
             screen = new BoomScreen(this.fixture.Game, BoomScreen.State.Normal);
@@ -185,7 +179,7 @@ namespace AvatarMan.Tests
             BoomScreen screen = new BoomScreen(this.fixture.Game, BoomScreen.State.Normal);
             Assert.True(screen.currentLevel.firstSpeedTile);
             Assert.StartsWith("[Textures\\Floor2] | When you activate this tile | the enemies that walk over it | will become faster.", this.fixture.Frame(screen));
-            screen.MenuClick(Released, PlayerIndex.One);
+            screen.MenuClick(GameFixture.Released, PlayerIndex.One);
             Thread.Sleep(550);
 
             // down onto the speed tile in the enemy's row, and back up before the enemy comes
@@ -215,7 +209,7 @@ namespace AvatarMan.Tests
             GameData.CurrentPlayer.CurrentLevel = 3;
             BoomScreen screen = new BoomScreen(this.fixture.Game, BoomScreen.State.Normal);
             Assert.StartsWith("[Textures\\Floor3] | When you activate this tile | the enemies that walk over it | will be freed.", this.fixture.Frame(screen));
-            screen.MenuClick(Released, PlayerIndex.One);
+            screen.MenuClick(GameFixture.Released, PlayerIndex.One);
             Thread.Sleep(550);
 
             // up onto the free tile in the first enemy's row, and back down to the start, off every path
@@ -243,7 +237,7 @@ namespace AvatarMan.Tests
             Assert.EndsWith("Restart Level | Return to Main Menu", frame);
 
             Assert.Equal("RestartLevel", screen.ActiveMenu.SelectedOption.Tag);
-            screen.MenuClick(Released, PlayerIndex.One);
+            screen.MenuClick(GameFixture.Released, PlayerIndex.One);
             Assert.Equal(BoomScreen.NextState.Level, screen.CurrentNextState);
             screen.Dispose();
             screen = new BoomScreen(this.fixture.Game, BoomScreen.State.Normal);

@@ -16,8 +16,6 @@ namespace AvatarMan.Tests
     [Collection("Game")]
     public class MenuTests : IDisposable
     {
-        private static readonly GamePadState Released = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0);
-
         private readonly GameFixture fixture;
         private readonly BoomScreen screen;
 
@@ -49,7 +47,7 @@ namespace AvatarMan.Tests
             main.SelectPreviousOption();
             Assert.Equal("NewGame", main.SelectedOption.Tag);
             System.Threading.Thread.Sleep((int)Menu.FREEZE_DURATION);
-            this.screen.OnGamepadStateChange(Released, PlayerIndex.One, true);
+            this.screen.OnGamepadStateChange(GameFixture.Released, PlayerIndex.One, true);
             this.screen.OnGamepadStateChange(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.DPadUp), PlayerIndex.One, true);
             Assert.Equal("ExitGame", main.SelectedOption.Tag);
             this.screen.OnGamepadStateChange(new GamePadState(new Vector2(0, -1), Vector2.Zero, 0, 0), PlayerIndex.One, true);
@@ -65,7 +63,7 @@ namespace AvatarMan.Tests
             {
                 this.screen.CurrentState = state;
                 System.Threading.Thread.Sleep(100);
-                this.screen.OnGamepadStateChange(Released, PlayerIndex.One, true);
+                this.screen.OnGamepadStateChange(GameFixture.Released, PlayerIndex.One, true);
                 this.screen.OnGamepadStateChange(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.B), PlayerIndex.One, true);
                 Assert.Equal(BoomScreen.State.ShowingMainMenu, this.screen.CurrentState);
             }
@@ -82,30 +80,30 @@ namespace AvatarMan.Tests
                 Assert.Equal("FxVolume", options.SelectedOption.Tag);
                 Assert.Contains("Fx Volume | 100% | Music Volume | 100% | Gamepad Vibration On | Return to Main Menu", this.fixture.Frame(this.screen));
 
-                this.screen.MenuRight(Released, PlayerIndex.One);
+                this.screen.MenuRight(GameFixture.Released, PlayerIndex.One);
                 Assert.Equal(1f, player.FxVolume);
                 for (int i = 0; i < 3; i++)
-                    this.screen.MenuLeft(Released, PlayerIndex.One);
+                    this.screen.MenuLeft(GameFixture.Released, PlayerIndex.One);
                 Assert.Equal(0.7f, player.FxVolume, 3);
                 Assert.Equal(0.7f, SoundEffect.MasterVolume, 3);
                 for (int i = 0; i < 10; i++)
-                    this.screen.MenuLeft(Released, PlayerIndex.One);
+                    this.screen.MenuLeft(GameFixture.Released, PlayerIndex.One);
                 Assert.Equal(0f, player.FxVolume);
-                this.screen.MenuRight(Released, PlayerIndex.One);
+                this.screen.MenuRight(GameFixture.Released, PlayerIndex.One);
                 Assert.Equal(0.1f, SoundEffect.MasterVolume, 3);
                 Assert.Contains("Fx Volume | 10% |", this.fixture.Frame(this.screen));
 
                 options.SelectNextOption(false);
-                this.screen.MenuLeft(Released, PlayerIndex.One);
+                this.screen.MenuLeft(GameFixture.Released, PlayerIndex.One);
                 Assert.Equal(0.9f, MediaPlayer.Volume, 3);
 
                 options.SelectNextOption(false);
-                this.screen.MenuClick(Released, PlayerIndex.One);
+                this.screen.MenuClick(GameFixture.Released, PlayerIndex.One);
                 Assert.False(player.GamepadVibration);
                 Assert.Contains("Gamepad Vibration Off", this.fixture.Frame(this.screen));
 
                 options.SelectNextOption(false);
-                this.screen.MenuClick(Released, PlayerIndex.One);
+                this.screen.MenuClick(GameFixture.Released, PlayerIndex.One);
                 Assert.Equal(BoomScreen.State.ShowingMainMenu, this.screen.CurrentState);
             }
             finally
@@ -145,25 +143,19 @@ namespace AvatarMan.Tests
         {
             this.screen.CurrentState = BoomScreen.State.ShowingCredits;
             Assert.Equal("Return to Main Menu", this.fixture.Frame(this.screen));
-            this.Update(30);
+            GameFixture.Hold(this.screen, 30);
             string frame = this.fixture.Frame(this.screen);
             Assert.StartsWith("Avatar Man | ", frame);
             Assert.EndsWith(" | Return to Main Menu", frame);
 
             this.screen.CurrentState = BoomScreen.State.ShowingEndSequence;
-            this.Update(30);
+            GameFixture.Hold(this.screen, 30);
             Assert.StartsWith("CONGRATULATIONS! | Avatar Man |", this.fixture.Frame(this.screen));
 
             // scrolled up past the top, each line fades out and goes
-            this.Update(900);
+            GameFixture.Hold(this.screen, 900);
             Assert.DoesNotContain("CONGRATULATIONS!", this.fixture.Frame(this.screen));
             Assert.Contains("Thank you for playing!", this.fixture.Frame(this.screen));
-        }
-
-        private void Update(int updates)
-        {
-            for (int i = 0; i < updates; i++)
-                this.screen.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60)));
         }
     }
 }

@@ -18,8 +18,6 @@ namespace AvatarMan.Tests
     [Collection("Game")]
     public class ProgressTests
     {
-        private static readonly Microsoft.Xna.Framework.Input.GamePadState Released = new Microsoft.Xna.Framework.Input.GamePadState(Vector2.Zero, Vector2.Zero, 0, 0);
-
         private readonly GameFixture fixture;
 
         public ProgressTests(GameFixture fixture)
@@ -33,16 +31,12 @@ namespace AvatarMan.Tests
         {
             BoomScreen screen = this.fixture.Level(5);
             screen.CurrentState = BoomScreen.State.LevelWon;
-            screen.MenuClick(Released, PlayerIndex.One);
+            screen.MenuClick(GameFixture.Released, PlayerIndex.One);
             Assert.Equal(BoomScreen.State.ShowingTrialEnd, screen.CurrentState);
             Assert.Equal("[Textures\\TrialEnd] | Buy Game | Return to Main Menu", this.fixture.Frame(screen));
 
-            TextWriter console = Console.Out;
-            StringWriter output = new StringWriter();
-            Console.SetOut(output);
-            screen.MenuClick(Released, PlayerIndex.One);
-            Console.SetOut(console);
-            Assert.Equal("Guide: the marketplace was shown; nothing was bought.", output.ToString().Trim());
+            string output = GameFixture.StandardOutput(() => screen.MenuClick(GameFixture.Released, PlayerIndex.One));
+            Assert.Equal("Guide: the marketplace was shown; nothing was bought.", output.Trim());
             Assert.True(Guide.IsTrialMode);
             screen.Dispose();
         }
@@ -59,7 +53,7 @@ namespace AvatarMan.Tests
                 GameFixture.Hold(screen, 1);
                 long points = screen.levelInfoManager.GetTotalPoints();
                 screen.CurrentState = BoomScreen.State.LevelWon;
-                screen.MenuClick(Released, PlayerIndex.One);
+                screen.MenuClick(GameFixture.Released, PlayerIndex.One);
                 Assert.Equal(BoomScreen.NextState.EndSequence, screen.CurrentNextState);
                 Assert.Equal(5000 + points, GameData.CurrentPlayer.CurrentPoints);
                 Assert.Equal(GameData.CurrentPlayer.Name, GameData.Instance.Highscores.Single().Key);
@@ -67,8 +61,7 @@ namespace AvatarMan.Tests
                 screen.Dispose();
 
                 screen = new BoomScreen(this.fixture.Game, BoomScreen.State.ShowingEndSequence);
-                for (int i = 0; i < 30; i++)
-                    screen.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60)));
+                GameFixture.Hold(screen, 30);
                 Assert.StartsWith("CONGRATULATIONS! | Avatar Man |", this.fixture.Frame(screen));
                 screen.Dispose();
             }
@@ -123,7 +116,7 @@ namespace AvatarMan.Tests
                     BoomScreen screen = this.fixture.Level(0);
                     screen.CurrentState = BoomScreen.State.LevelWon;
                     Directory.Delete(sandbox.Root, true);
-                    screen.MenuClick(Released, PlayerIndex.One);
+                    screen.MenuClick(GameFixture.Released, PlayerIndex.One);
                     Assert.Equal(BoomScreen.NextState.StartScreen, screen.CurrentNextState);
                     screen.Dispose();
 

@@ -48,7 +48,7 @@ namespace AvatarMan.Tests
         [Fact]
         public void TheIntroEndsByItselfAfterFiveSecondsOrAtOnceOnStartAOrBack()
         {
-            GameTime update = new GameTime(TimeSpan.Zero, TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60));
+            GameTime update = GameFixture.Step;
             IntroCutSequence intro = this.NewIntro();
             for (int i = 0; i < 295; i++)
                 intro.Update(update);
