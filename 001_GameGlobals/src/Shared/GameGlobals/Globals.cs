@@ -209,13 +209,13 @@ namespace GameGlobals
             //exits
             this.Textures["Ext10B"] = new GameTexture(TintTexture(this.Textures["Ext10"].texture, 0, 0, 60));
             this.Textures["Ext11B"] = new GameTexture(TintTexture(this.Textures["Ext11"].texture, 0, 0, 120));
-            this.Textures["Ext20B"] = new GameTexture(TintTexture(this.Textures["Ext10"].texture, 0, 0, 60));
-            this.Textures["Ext21B"] = new GameTexture(TintTexture(this.Textures["Ext11"].texture, 0, 0, 120));
+            this.Textures["Ext20B"] = new GameTexture(TintTexture(this.Textures["Ext20"].texture, 0, 0, 60));
+            this.Textures["Ext21B"] = new GameTexture(TintTexture(this.Textures["Ext21"].texture, 0, 0, 120));
 
             this.Textures["Ext10G"] = new GameTexture(TintTexture(this.Textures["Ext10"].texture, 0, 40, 0));
             this.Textures["Ext11G"] = new GameTexture(TintTexture(this.Textures["Ext11"].texture, 0, 80, 0));
-            this.Textures["Ext20G"] = new GameTexture(TintTexture(this.Textures["Ext10"].texture, 0, 40, 0));
-            this.Textures["Ext21G"] = new GameTexture(TintTexture(this.Textures["Ext11"].texture, 0, 80, 0));
+            this.Textures["Ext20G"] = new GameTexture(TintTexture(this.Textures["Ext20"].texture, 0, 40, 0));
+            this.Textures["Ext21G"] = new GameTexture(TintTexture(this.Textures["Ext21"].texture, 0, 80, 0));
 
             //FloorSquare
             this.Textures["FloorSquareB"] = new GameTexture(TintTexture(this.Textures["FloorSquare"].texture, 0, 0, 25));
