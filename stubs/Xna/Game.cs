@@ -59,6 +59,9 @@ namespace Microsoft.Xna.Framework
             this.GraphicsDevice = new GraphicsDevice();
             game.GraphicsDevice = this.GraphicsDevice;
         }
+
+        /// <summary>Nothing is rendered, so the device has no mode to change.</summary>
+        public void ApplyChanges() { }
     }
 
     public class Game : IDisposable

@@ -128,6 +128,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Begin() { }
         public void Begin(SpriteBlendMode blendMode, SpriteSortMode sortMode, SaveStateMode stateMode) { }
         public void End() { }
+        public void Dispose() { }
 
         public void Draw(Texture2D texture, Vector2 position, Color color)
         {

@@ -61,6 +61,8 @@ namespace AvatarMan.Tests
             BoomScreen screen = new BoomScreen(this.fixture.Game, BoomScreen.State.Normal);
             Assert.Equal(0, LevelResources.GetLevelIndex(screen.currentLevel));
             Assert.Equal(BoomScreen.State.Paused, screen.CurrentState);
+            // the camera keeps the screen's own aspect ratio, 1280x720
+            Assert.Equal(Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45), 1280f / 720, 1, 5000), screen.projectionMatrix);
             Assert.StartsWith("Avoid the enemy avatars! | Run over all the tiles | to complete a level!", this.fixture.Frame(screen));
             Assert.Equal("ReturnFromPause", screen.ActiveMenu.SelectedOption.Tag);
             screen.MenuClick(GameFixture.Released, PlayerIndex.One);

@@ -122,11 +122,11 @@ namespace AvatarBoom.Avatars
 
                 if (diff < 0)
                 {
-                    Rotation.Y -= 0.1f;
+                    Rotation.Y -= MathHelper.Min(0.1f, -diff);
                 }
                 else if (diff > 0)
                 {
-                    Rotation.Y += 0.1f;
+                    Rotation.Y += MathHelper.Min(0.1f, diff);
                 }
             }
         }
@@ -197,7 +197,8 @@ namespace AvatarBoom.Avatars
                 }
             }
                         
-            rotationTarget = (float)Math.Atan2(-speedZ, speedX) - MathHelper.PiOver2;
+            if (speedX != 0 || speedZ != 0)
+                rotationTarget = (float)Math.Atan2(-speedZ, speedX) - MathHelper.PiOver2;
 
             if (speedX != 0 && speedZ != 0)
             {

@@ -499,9 +499,10 @@ namespace AvatarBoom.Screens
 
         public override void Dispose()
         {
-            if (levelWonFxInstance != null && levelWonFxInstance.State == SoundState.Playing)
+            if (levelWonFxInstance != null)
             {
-                levelWonFxInstance.Stop();
+                if (levelWonFxInstance.State == SoundState.Playing)
+                    levelWonFxInstance.Stop();
                 levelWonFxInstance.Dispose();
             }
 
@@ -545,7 +546,7 @@ namespace AvatarBoom.Screens
             diffuseLightDirection = new Vector3(0, -1, 0);
             diffuseLightDirection.Normalize();
             projectionMatrix = Matrix.CreatePerspectiveFieldOfView(
-                MathHelper.ToRadians(45.0f), graphicsDevice.Viewport.Width /
+                MathHelper.ToRadians(45.0f), (float)graphicsDevice.Viewport.Width /
                 graphicsDevice.Viewport.Height, 1.0f, 5000.0f);
 
             slabModelRenderers = new Dictionary<int,ModelRenderer>();
@@ -824,6 +825,11 @@ namespace AvatarBoom.Screens
             {
                 blockModelRenderer.Dispose();
                 blockModelRenderer = null;
+            }
+            if (currentFloorModelRenderer != null)
+            {
+                currentFloorModelRenderer.Dispose();
+                currentFloorModelRenderer = null;
             }
         }
         #endregion

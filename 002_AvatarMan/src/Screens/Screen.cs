@@ -33,6 +33,7 @@ namespace AvatarBoom.Screens
         public virtual void Dispose()
         {
             this.game = null;
+            this.spriteBatch.Dispose();
             this.spriteBatch = null;
         }
     }

@@ -72,6 +72,7 @@ namespace AvatarBoom
             graphics.IsFullScreen = true;
             graphics.MinimumVertexShaderProfile = Microsoft.Xna.Framework.Graphics.ShaderProfile.VS_2_0;
             graphics.MinimumPixelShaderProfile = Microsoft.Xna.Framework.Graphics.ShaderProfile.PS_2_0;            
+            graphics.ApplyChanges();
 
             blackScreenSpriteBatch = new SpriteBatch(graphics.GraphicsDevice);
             blackScreenTexture = Content.Load<Texture2D>("Textures\\BlackScreen");            

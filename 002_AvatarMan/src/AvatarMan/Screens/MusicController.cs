@@ -66,11 +66,11 @@ namespace AvatarBoom.Screens
             if (this.targetVolume > MediaPlayer.Volume)
             {
                 MediaPlayer.Volume =
-                    MathHelper.Min(MediaPlayer.Volume + this.changeSpeed, Data.GameData.CurrentPlayer.MusicVolume);
+                    MathHelper.Min(MediaPlayer.Volume + this.changeSpeed, MathHelper.Min(this.targetVolume, Data.GameData.CurrentPlayer.MusicVolume));
             }
             else
             {
-                MediaPlayer.Volume = MathHelper.Max(MediaPlayer.Volume - this.changeSpeed, 0);
+                MediaPlayer.Volume = MathHelper.Max(MediaPlayer.Volume - this.changeSpeed, this.targetVolume);
             }
         }
     }

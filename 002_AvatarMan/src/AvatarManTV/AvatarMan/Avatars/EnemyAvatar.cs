@@ -79,7 +79,8 @@ namespace AvatarBoom.Avatars
             if (isFree)
             {
                 Vector2 direction = new Vector2(nextGridCol - gridCol, nextGridLine - gridLine);
-                direction.Normalize();
+                if (direction != Vector2.Zero)
+                    direction.Normalize();
                 direction *= speed;
 
                 float x = direction.X;
