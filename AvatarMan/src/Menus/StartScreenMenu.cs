@@ -13,7 +13,7 @@ namespace AvatarBoom.Menus
         public StartScreenMenu()
         {
             float x = 410;
-            float y = Menu.FREEZE_DURATION;
+            float y = 500;
 
             this.Options.Add(new TextMenuOption("PressStart", new Vector2(x, y), "Press \"Start\""));
             this.selectedOption = this.Options[0];

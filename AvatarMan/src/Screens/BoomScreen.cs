@@ -589,7 +589,7 @@ namespace AvatarBoom.Screens
 
         public void DrawText(SpriteBatch spriteBatch, string text, float scale)
         {
-            DrawText(spriteBatch, text, scale, OFFSET_MULTIPLIER);
+            DrawText(spriteBatch, text, scale, 120);
         }
 
         public void DrawText(SpriteBatch spriteBatch, string text, float scale, float positionY)
