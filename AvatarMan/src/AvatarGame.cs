@@ -47,8 +47,8 @@ namespace AvatarBoom
         public AvatarGame()
         {
             graphics = new GraphicsDeviceManager(this);
-            graphics.PreferredBackBufferWidth = 1280;
-            graphics.PreferredBackBufferHeight = 720;
+            graphics.PreferredBackBufferWidth = Globals.SCREEN_RESOLUTION_X;
+            graphics.PreferredBackBufferHeight = Globals.SCREEN_RESOLUTION_Y;
             
 
             Content.RootDirectory = "Content";            

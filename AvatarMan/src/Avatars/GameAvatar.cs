@@ -74,7 +74,7 @@ namespace AvatarBoom.Avatars
 
         protected void CalcRealPosition(int gridX, int gridY, out Vector3 Position)
         {
-            Position = new Vector3(-290 + (gridX * 47.5f), desc.Height == 0 ? -20 : (desc.Height * 10) - 35, -102 + (gridY * 47.5f));
+            Position = new Vector3(-290 + (gridX * BoomScreen.GRID_SIZE), desc.Height == 0 ? -20 : (desc.Height * 10) - 35, -102 + (gridY * BoomScreen.GRID_SIZE));
         }
 
         #region Update and Draw
@@ -147,7 +147,7 @@ namespace AvatarBoom.Avatars
         
         private bool InsideBlock(int blockGridLine, int blockGridCol)
         {
-            Vector2 blockCenter = new Vector2(blockGridCol * 47.5f - ADJUST_X, blockGridLine * 47.5f - ADJUST_Z);
+            Vector2 blockCenter = new Vector2(blockGridCol * BoomScreen.GRID_SIZE - ADJUST_X, blockGridLine * BoomScreen.GRID_SIZE - ADJUST_Z);
             Vector2 myPosition = new Vector2(blockCenter.X - Position.X, blockCenter.Y - Position.Z);
             return screen.currentLevel.map[blockGridLine, blockGridCol] == 1 && myPosition.Length() < 35f;
         }
@@ -272,11 +272,11 @@ namespace AvatarBoom.Avatars
         {
             // Ajustes necessários de acordo com a posição do mapa na cena.
 
-            gridLine = (int)((Position.Z + ADJUST_Z) / 47.5f + 0.5f);            
-            gridCol = (int)((Position.X + ADJUST_X) / 47.5f + 0.5f);
+            gridLine = (int)((Position.Z + ADJUST_Z) / BoomScreen.GRID_SIZE + 0.5f);            
+            gridCol = (int)((Position.X + ADJUST_X) / BoomScreen.GRID_SIZE + 0.5f);
 
-            centerX = gridCol * 47.5f - ADJUST_X; 
-            centerZ = gridLine * 47.5f - ADJUST_Z;
+            centerX = gridCol * BoomScreen.GRID_SIZE - ADJUST_X; 
+            centerZ = gridLine * BoomScreen.GRID_SIZE - ADJUST_Z;
         }
         #endregion
     }

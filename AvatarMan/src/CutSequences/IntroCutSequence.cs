@@ -14,7 +14,7 @@ namespace AvatarBoom.CutSequences
         public IntroCutSequence(GraphicsDeviceManager graphicsDeviceManager, GamepadInputComponent gamepadInputComponent)
             : base(graphicsDeviceManager, gamepadInputComponent)
         {
-            ImageCutObject start = new ImageCutObject("SplashScreen", new Vector2(1280, 720) / 2,
+            ImageCutObject start = new ImageCutObject("SplashScreen", new Vector2(GameGlobals.Globals.SCREEN_RESOLUTION_X, GameGlobals.Globals.SCREEN_RESOLUTION_Y) / 2,
                 null, 0, 5000);
             start.FadeInSpeed = 255;
             // Add cut objects

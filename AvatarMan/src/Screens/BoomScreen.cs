@@ -596,7 +596,7 @@ namespace AvatarBoom.Screens
         {
             Vector2 position;
             Vector2 size = GameGlobals.Globals.Instance.Fonts["LevelInfo"].MeasureString(text) * scale;
-            position = new Vector2(1280 / 2 - size.X / 2, positionY);
+            position = new Vector2(GameGlobals.Globals.SCREEN_RESOLUTION_X / 2 - size.X / 2, positionY);
             GameGlobals.Globals.Instance.DrawShadedString(spriteBatch, GameGlobals.Globals.Instance.Fonts["LevelInfo"], text, position,
                 new Color((byte)0xff, (byte)0x44, (byte)0x00), Color.Black, 0, Vector2.Zero, scale, SpriteEffects.None, 1f, 3);
         }

@@ -30,8 +30,8 @@ namespace AvatarBoom.Screens
             {
                 for (int c = 0; c < 3; c++)
                 {
-                    posZ = -250 + gridLine * 120 + 34.5f - l * 35.5f;
-                    posX = -750 + gridColumn * 120 + 34.5f - c * 35.5f;
+                    posZ = BoomScreen.OFFSET_Y + gridLine * BoomScreen.OFFSET_MULTIPLIER + 34.5f - l * 35.5f;
+                    posX = BoomScreen.OFFSET_X + gridColumn * BoomScreen.OFFSET_MULTIPLIER + 34.5f - c * 35.5f;
 
                     pieces[c, l].Reset(new Vector3(posX, -59, posZ));
                 }
