@@ -221,7 +221,7 @@ namespace AvatarBoom.Avatars
                 }
             }
                         
-            if ((speedX != 0 || speedZ != 0) && (CurrentAnimationType != AnimationType.CustomAnimationXNA || ((CustomAvatarAnimationData)currentXNACustomAnimation).Name != ((CustomAvatarAnimationData)runAnimation).Name))
+            if ((speedX != 0 || speedZ != 0) && (CurrentAnimationType != AnimationType.CustomAnimationXNA || ((CustomAvatarAnimationData)currentXNACustomAnimation).Name != runAnimation.Name))
             {
                 StartAnimation(runAnimation, true);
                 standPreset = null;

@@ -22,8 +22,8 @@ namespace AvatarBoom.Menus
             {
                 Text = text;
                 Position = position;
-                TintColor = new Color(255, (byte)86, (byte)0, (byte)0);
-                BackTintColor = new Color(0, (byte)0, (byte)0, (byte)0);
+                TintColor = new Color(255, 86, 0, 0);
+                BackTintColor = new Color(0, 0, 0, 0);
             }
         }
 

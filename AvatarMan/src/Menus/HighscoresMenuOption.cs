@@ -36,7 +36,7 @@ namespace AvatarBoom.Menus
         public override void Draw(SpriteBatch spriteBatch, MenuOption selectedOption)
         {
             SpriteFont font = GameGlobals.Globals.Instance.Fonts["LevelInfo"];
-            Color color = new Color((byte)0xff, (byte)0x44, (byte)0x00);
+            Color color = new Color(0xff, 0x44, 0x00);
             List<KeyValuePair<string, long>> highscores = GameData.Instance.Highscores;
 
             for (int i = 0; i < highscores.Count; i++)

@@ -49,7 +49,7 @@ namespace AvatarBoom.Menus
         /// <returns>The colour.</returns>
         protected Color GetColor(MenuOption selectedOption)
         {
-            return !this.Selectable ? Color.Gray : this == selectedOption ? Color.White : new Color((byte)0xff, (byte)0x44, (byte)0x00);
+            return !this.Selectable ? Color.Gray : this == selectedOption ? Color.White : new Color(0xff, 0x44, 0x00);
         }
     }
 }

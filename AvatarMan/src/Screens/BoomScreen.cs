@@ -598,7 +598,7 @@ namespace AvatarBoom.Screens
             Vector2 size = GameGlobals.Globals.Instance.Fonts["LevelInfo"].MeasureString(text) * scale;
             position = new Vector2(GameGlobals.Globals.SCREEN_RESOLUTION_X / 2 - size.X / 2, positionY);
             GameGlobals.Globals.Instance.DrawShadedString(spriteBatch, GameGlobals.Globals.Instance.Fonts["LevelInfo"], text, position,
-                new Color((byte)0xff, (byte)0x44, (byte)0x00), Color.Black, 0, Vector2.Zero, scale, SpriteEffects.None, 1f, 3);
+                new Color(0xff, 0x44, 0x00), Color.Black, 0, Vector2.Zero, scale, SpriteEffects.None, 1f, 3);
         }
 
         public override void Draw()
@@ -846,7 +846,7 @@ namespace AvatarBoom.Screens
         {
             for (int i = 0; i <= resourceIndex && i < resourcesToLoad.Length; i++)
                 GameGlobals.Globals.Instance.DrawShadedString(spriteBatch, GameGlobals.Globals.Instance.Fonts["LevelInfo"],
-                "Loading " + resourcesToLoad[i] + "... " + (i < resourceIndex ? "Done." : ""), new Vector2(250, 260 + i * 40), new Color((byte)0xff, (byte)0x44, (byte)0x00),
+                "Loading " + resourcesToLoad[i] + "... " + (i < resourceIndex ? "Done." : ""), new Vector2(250, 260 + i * 40), new Color(0xff, 0x44, 0x00),
                 Color.Black, 0, Vector2.Zero, 0.5f, SpriteEffects.None, 1, 3);
         }
 
