@@ -59,29 +59,29 @@ namespace AvatarBoom.Data
 
         public void SaveTo(XmlDocument document, XmlNode node)
         {
-            XmlAttribute playerName = document.CreateAttribute("Name");
-            playerName.Value = Name;
-            node.Attributes.Append(playerName);
+            XmlAttribute attribute = document.CreateAttribute("Name");
+            attribute.Value = Name;
+            node.Attributes.Append(attribute);
 
-            playerName = document.CreateAttribute("CurrentLevel");
-            playerName.Value = CurrentLevel.ToString();
-            node.Attributes.Append(playerName);
+            attribute = document.CreateAttribute("CurrentLevel");
+            attribute.Value = CurrentLevel.ToString();
+            node.Attributes.Append(attribute);
 
-            playerName = document.CreateAttribute("CurrentPoints");
-            playerName.Value = CurrentPoints.ToString();
-            node.Attributes.Append(playerName);
+            attribute = document.CreateAttribute("CurrentPoints");
+            attribute.Value = CurrentPoints.ToString();
+            node.Attributes.Append(attribute);
 
-            playerName = document.CreateAttribute("FxVolume");
-            playerName.Value = FxVolume.ToString(GameGlobals.Globals.Instance.InvariantCultureInfo);
-            node.Attributes.Append(playerName);
+            attribute = document.CreateAttribute("FxVolume");
+            attribute.Value = FxVolume.ToString(GameGlobals.Globals.Instance.InvariantCultureInfo);
+            node.Attributes.Append(attribute);
 
-            playerName = document.CreateAttribute("MusicVolume");
-            playerName.Value = MusicVolume.ToString(GameGlobals.Globals.Instance.InvariantCultureInfo);
-            node.Attributes.Append(playerName);
+            attribute = document.CreateAttribute("MusicVolume");
+            attribute.Value = MusicVolume.ToString(GameGlobals.Globals.Instance.InvariantCultureInfo);
+            node.Attributes.Append(attribute);
 
-            playerName = document.CreateAttribute("GamepadVibration");
-            playerName.Value = GamepadVibration.ToString();
-            node.Attributes.Append(playerName);
+            attribute = document.CreateAttribute("GamepadVibration");
+            attribute.Value = GamepadVibration.ToString();
+            node.Attributes.Append(attribute);
         }
         #endregion
     }
